@@ -6,6 +6,7 @@ using Enterprise.Common.Logging;
 using Enterprise.Backup.MetadataStore;
 using Enterprise.Common.Mailing;
 using Enterprise.Common.Localizing;
+using Enterprise.Resources.Strings;
 
 namespace BackupServices.Utilities
 {

@@ -6,6 +6,7 @@ using BusinessRules.Scanning;
 using QuarantineBackup.Adapters.LegacyInterop;
 using Enterprise.Common.Localizing;
 using Common.Emailing;
+using Resources.Strings;
 using BackupServices.ClientFacade.QuarantineBackupMetadata;
 
 namespace BackupServices.Utilities

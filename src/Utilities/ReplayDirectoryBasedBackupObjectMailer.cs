@@ -3,7 +3,6 @@ using System.Linq;
 using BusinessRules.Scanning;
 using Enterprise.Backup.MetadataStore;
 using Enterprise.Common.Mailing;
-using Enterprise.Common.FileSystem;
 using QuarantineBackup.Adapters.LegacyInterop;
 using Common.Emailing;
 
