@@ -32,13 +32,14 @@ namespace BackupServices
 		{
 			// A window longer than one second starts a new period, and the call that starts it is
 			// not counted.
-			if ((_currentTimeProvider.GetCurrentUtcTime() - _periodStart).TotalSeconds > 1.0)
+			var elapsed = _currentTimeProvider.GetCurrentUtcTime() - _periodStart;
+			if (elapsed.TotalSeconds > 1.0)
 				InitializePeriod();
 			else
 				_deletesCountForPeriod += 1;
 			
 			if (_deletesCountForPeriod > _maxDeletionPerSecond)
-				_sleeper.Sleep(_currentTimeProvider.GetCurrentUtcTime() - _periodStart);
+				_sleeper.Sleep(TimeSpan.FromSeconds(1.0) - elapsed);
 		}
 		
 		private void InitializePeriod()

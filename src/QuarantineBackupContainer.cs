@@ -44,9 +44,9 @@ namespace BackupServices
 			_currentTimeProvider = currentTimeProvider;
 			_metadataStoreFacade = metadataStoreFacade;
 			_instanceId = instanceId;
-			_quarantineBackupEventManager = backupEventManager;
+			_quarantineBackupEventManager = backupEventManager ?? new QuarantineBackupEventManager();
 			// Deletions through this cleaner also remove the stored content and raise an event.
-			MetadataCleaner = new RaisingEventsMetadataCleanerDecorator(metadataStoreFacade.MetadataCleaner, metadataStoreFacade.MetadataProvider, persistentStore, storeObjectPropertiesProvider, backupEventManager);
+			MetadataCleaner = new RaisingEventsMetadataCleanerDecorator(metadataStoreFacade.MetadataCleaner, metadataStoreFacade.MetadataProvider, persistentStore, storeObjectPropertiesProvider, _quarantineBackupEventManager);
 		}
 		
 		public void Configure()

@@ -20,12 +20,18 @@ namespace BackupServices
 		
 		public void InsertObject(IStoreObject storeObject, Metadata objectMetadata)
 		{
-			// The copy runs in the insertion callback, which also disposes storeObject, so the
-			// caller must not dispose or reuse it.
+			// The copy runs in the insertion callback, which also disposes storeObject, even when the
+			// copy fails, so the caller must not dispose or reuse it.
 			_metadataStoreFacade.AsyncMetadataInserter.InsertMetadata(objectMetadata, () =>
 				{
-					_persistentStore.MakePersistentCopy(storeObject.Id, storeObject.Stream);
-					storeObject.Dispose();
+					try
+					{
+						_persistentStore.MakePersistentCopy(storeObject.Id, storeObject.Stream);
+					}
+					finally
+					{
+						storeObject.Dispose();
+					}
 				}, false
 			);
 		}

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using Enterprise.Common.Mailing;
 using Enterprise.Common;
 using Enterprise.Common.Collections;
@@ -34,11 +35,11 @@ namespace BackupServices.Utilities
 
         /// <summary>
         /// Releases to the original recipients: the stored To addresses and subject, with a
-        /// localized body naming the original sender. Cc addresses are not used.
+        /// localized body naming the original sender, HTML-encoded. Cc addresses are not used.
         /// </summary>
         public IEmailMessageWithHeaders CreateMessage(IQuarantinedObject backupObject)
         {           
-			return CreateMessage(backupObject, backupObject.GetStringOrEmpty("ToAddresses"), backupObject.GetStringOrEmpty("Subject"), _resourceProvider.GetString_Backup_DeliverToRecipientsBody(backupObject.GetStringOrEmpty("FromAddress")));
+			return CreateMessage(backupObject, backupObject.GetStringOrEmpty("ToAddresses"), backupObject.GetStringOrEmpty("Subject"), _resourceProvider.GetString_Backup_DeliverToRecipientsBody(WebUtility.HtmlEncode(backupObject.GetStringOrEmpty("FromAddress"))));
         }
 
 		public IEmailMessageWithHeaders CreateMessage(IQuarantinedObject backupObject, string recipientAddresses, string subject, string body)

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Enterprise.Backup;
+using Enterprise.Common;
+using Enterprise.ObjectStore;
 using Xunit;
 
 namespace BackupServices.Tests
@@ -34,6 +37,10 @@ namespace BackupServices.Tests
 			Assert.Equal(2, Files("store").Length);
 			Assert.Throws<KeyNotFoundException>(() => Host.Facade.MetadataProvider.GetMetadataById(2));
 			Assert.Equal("ObjectDeletedByUser: item 2" + Environment.NewLine, output);
+			// With no event manager given, the container's default one is raised.
+			var withDefaultEvents = new QuarantineBackupFacade(Host.MetadataStore, new FolderPersistentStore(Path.Combine(Folder, "store")), new StoreObjectPropertiesProvider(), new CurrentTimeProvider(), Host.InstanceId, null);
+			new BackupObjectDeleter(withDefaultEvents.MetadataCleaner).DeleteMetadata(3);
+			Assert.Single(Files("store"));
 		}
 
 		[Fact]
@@ -93,6 +100,7 @@ namespace BackupServices.Tests
 			Assert.Contains("To: bob@example.org, dave@example.org\r\n", mail);
 			Assert.Contains("Subject: Your invoice\r\n", mail);
 			Assert.Contains("Content-Type: text/html", mail);
+			Assert.Contains("This message from Shop &lt;shop@example.net&gt; was", mail);
 			Assert.Contains("\r\nX-Signature: ", mail);
 			Assert.Equal(File.ReadAllBytes(Path.Combine(SampleFolder, "items/invoice.txt")), Attachments(mail)["invoice.txt"]);
 		}
