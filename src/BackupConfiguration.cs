@@ -47,7 +47,7 @@ namespace BackupServices
 				CheckConfigurationSubset("MaxStorageSize");
 				// Converts megabytes to bytes in ulong so large values do not overflow int, e.g.
 				// 500 MB gives 524288000.
-				return (ulong) ConfigurationSubset.MaxStorageSizeInMegaBytes * 1024ul * 1024ul;
+				return ConfigurationSubset.MaxStorageSizeInMegaBytes * 1024ul * 1024ul;
 			}
 		}
 		

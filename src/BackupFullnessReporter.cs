@@ -55,7 +55,7 @@ namespace BackupServices
 		{
 			var instanceCriteriaPredicate = new BinaryPredicate("InstallationId", BinaryPredicateTypes.Equal, _instanceId);
 			// Only items of this installation count towards the fill level.
-			ulong objectsCategorySize = (ulong)_backupPresentation.GetBriefCollectionSummary(instanceCriteriaPredicate).TotalSize;
+			ulong objectsCategorySize = _backupPresentation.GetBriefCollectionSummary(instanceCriteriaPredicate).TotalSize;
 			if (!IsBackupSizeReportable(objectsCategorySize))
 				return;
 			

@@ -54,7 +54,7 @@ namespace BackupServices
 					break;
 				
 				deletionLimiter.WaitUntilDeletionIsAllowed();
-				_metadataCleaner.DeleteMetadataByProduct((long)metadata.MetadataId);
+				_metadataCleaner.DeleteMetadataByProduct(metadata.MetadataId);
 				deletedObjectsSize += metadataProperties.Size;
 			}
 		}
