@@ -96,8 +96,7 @@ namespace BackupServices
 		private IQuarantinedObject GetBackupObject(long objectId)
 		{
 			var backupBrowser = _backupServiceFactory.CreateBackupBrowser();
-			var quarantinedObject = backupBrowser.GetObjectById(objectId);
-			return quarantinedObject;
+			return backupBrowser.GetObjectById(objectId);
 		}
 		
 		/// <summary>
