@@ -76,7 +76,7 @@ namespace BackupServices
 		/// <summary>
 		/// Only this installation's items are enumerated.
 		/// </summary>
-		private System.Collections.Generic.IEnumerable<Enterprise.Backup.MetadataStore.Metadata> GetStoreMetadata()
+		private System.Collections.Generic.IEnumerable<Metadata> GetStoreMetadata()
 		{
 			return _metadataProvider.EnumerateMetadata(_metadataFilteringExpression);
 		}

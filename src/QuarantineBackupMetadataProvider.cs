@@ -24,17 +24,17 @@ namespace BackupServices
 			_store = store;
 		}
 		
-		public Enterprise.Backup.MetadataStore.Metadata GetMetadataById(long metadataId)
+		public Metadata GetMetadataById(long metadataId)
 		{
 			return _metadataProvider.GetMetadataById(metadataId);
 		}
 		
-		public Enterprise.Backup.MetadataStore.MetadataProvidingResult GetMetadata(Enterprise.Backup.MetadataStore.MetadataProvidingCriteria metadataProvidingCriteria)
+		public MetadataProvidingResult GetMetadata(MetadataProvidingCriteria metadataProvidingCriteria)
 		{
 			return _metadataProvider.GetMetadata(metadataProvidingCriteria);
 		}
 		
-		public Enterprise.Backup.MetadataStore.StatisticsCalculationResult[] CalculateStatistics(Enterprise.Backup.MetadataStore.StatisticsCalculationParameters parameters)
+		public StatisticsCalculationResult[] CalculateStatistics(StatisticsCalculationParameters parameters)
 		{
 			return _metadataProvider.CalculateStatistics(parameters);
 		}

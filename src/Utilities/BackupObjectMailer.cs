@@ -79,7 +79,7 @@ namespace BackupServices.Utilities
 		public void SendToCustomAddresses(IQuarantinedObject backupObject, string recipientAddresses, string subject, string itemDescription)
 		{
             // An empty or whitespace address list fails here, before any message is built.
-            Enterprise.Common.Guard.CheckFalse(recipientAddresses.IsNullOrWhiteSpace(), "recipientAddresses is empty");
+            Guard.CheckFalse(recipientAddresses.IsNullOrWhiteSpace(), "recipientAddresses is empty");
 
             try
 			{
