@@ -16,7 +16,7 @@ namespace BackupServices.Utilities
 	/// </summary>
 	public sealed class BackupObjectMailer : IBackupObjectMailer
 	{
-        readonly ReplayDirectoryBasedBackupObjectMailer _replayDirectoryBasedEmailSender;
+        readonly ReplayDirectoryBasedBackupObjectMailer _replayDirectoryBasedBackupObjectMailer;
         readonly Common.Emailing.IKseEmailSender _emailSender;
 		readonly ClimeNotVirusMessageFactory _climeNotVirusMessageFactory;
 		readonly ClimeNotSpamMessageFactory _climeNotSpamMessageFactory;
@@ -24,10 +24,10 @@ namespace BackupServices.Utilities
 		readonly IResourceProvider _resourceProvider;
         readonly IComponentLogger _logger;
 
-        public BackupObjectMailer(Common.Emailing.IKseEmailSender emailSender, ReplayDirectoryBasedBackupObjectMailer replayDirectoryBasedEmailSender, ClimeNotVirusMessageFactory climeNotVirusMessageFactory, ClimeNotSpamMessageFactory climeNotSpamMessageFactory, MessageWithSignatureHeadersFactory messageWithSignatureHeadersFactory, IResourceProvider resourceProvider, IComponentLogger logger)
+        public BackupObjectMailer(Common.Emailing.IKseEmailSender emailSender, ReplayDirectoryBasedBackupObjectMailer replayDirectoryBasedBackupObjectMailer, ClimeNotVirusMessageFactory climeNotVirusMessageFactory, ClimeNotSpamMessageFactory climeNotSpamMessageFactory, MessageWithSignatureHeadersFactory messageWithSignatureHeadersFactory, IResourceProvider resourceProvider, IComponentLogger logger)
 		{
 			_emailSender = emailSender;
-			_replayDirectoryBasedEmailSender = replayDirectoryBasedEmailSender;
+			_replayDirectoryBasedBackupObjectMailer = replayDirectoryBasedBackupObjectMailer;
 			_climeNotVirusMessageFactory = climeNotVirusMessageFactory;
 			_climeNotSpamMessageFactory = climeNotSpamMessageFactory;
 			_messageWithSignatureHeadersFactory = messageWithSignatureHeadersFactory;
@@ -62,7 +62,7 @@ namespace BackupServices.Utilities
 			var backupObjectType = backupObject.GetBackupObjectType();
 			if(backupObjectType == ClientFacade.QuarantineBackupMetadata.MetadataType.Draft)
 			{
-				_replayDirectoryBasedEmailSender.SendToRecipients(backupObject);
+				_replayDirectoryBasedBackupObjectMailer.SendToRecipients(backupObject);
 			}
 			else
 			{
